@@ -128,6 +128,11 @@ public partial class CurrentActiveSessions : FT.BasePage, IRequiresSessionState
                         }
                     }
                     #endregion
+                    // Only the type 2 token, encrypted with WAVE_API_KEY, shows which user sent it: a base64 or plain query can name any user.
+                    if (queryStringValue != "2" || Request.QueryString["enct"] == null)
+                    {
+                        return;
+                    }
                 }
                 else
                 {
@@ -136,7 +141,7 @@ public partial class CurrentActiveSessions : FT.BasePage, IRequiresSessionState
                 if (nvQS.AllKeys.Count() > 0)
                 {
                     FT.GenericBL.ErrorLog.WriteLog("CurrentActiveSessions.aspx.cs", "Page_Load", nvQS.ToString());
-                    Product = Convert.ToString(nvQS["Product"].Trim());
+                    Product = nvQS["Product"] != null ? Convert.ToString(nvQS["Product"]).Trim() : string.Empty;
                     LoginUserId = Convert.ToString(nvQS["UserId"]).Trim();
                     GroupId = Convert.ToString(nvQS["GroupId"]).Trim();
                     SessionId = Convert.ToString(nvQS["SessionId"]).Trim();
@@ -305,7 +310,7 @@ public partial class CurrentActiveSessions : FT.BasePage, IRequiresSessionState
                         product1 = "DIET".ToUpper();
                         sessionId1 = "";
                     }
-                    if (product1.Trim().ToUpper() != "Desktop".ToUpper() && strProduct.ToUpper() == "DIET".ToUpper())
+                    if (Convert.ToString(arr[j]["Product"]).Trim().ToUpper() != "Desktop".ToUpper() && strProduct.ToUpper() == "DIET".ToUpper())
                     {
                         strCurrentSessionId = sessionId1;
                     }

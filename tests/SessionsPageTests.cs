@@ -68,7 +68,16 @@ public class SessionsPageTests
         return requests;
     }
 
-    string Url(string query) => PageUrl + "?type=1&enct=" + Convert.ToBase64String(Encoding.ASCII.GetBytes(query));
+    // type=2: the query encrypted as the products do (3DES, ECB, key the MD5 of WAVE_API_KEY), base64, URL-encoded.
+    static string Url(string query)
+    {
+        using (var md5 = MD5.Create())
+        using (var tdes = new TripleDESCryptoServiceProvider { Key = md5.ComputeHash(Encoding.UTF8.GetBytes("SecurityDevKey")), Mode = CipherMode.ECB })
+        {
+            byte[] plain = Encoding.UTF8.GetBytes(query);
+            return PageUrl + "?type=2&enct=" + Uri.EscapeDataString(Convert.ToBase64String(tdes.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length)));
+        }
+    }
 
     static string PostBack(string url, string html, string eventTarget)
     {
@@ -95,23 +104,21 @@ public class SessionsPageTests
         Assert.Contains("id=\"lnkBtnLogout\"", html);
         Assert.DoesNotContain("id=\"div_nodata\"", html);
 
-        string text = "Product=ODINAERO&UserId=" + user + "&GroupId=G1&SessionId=S1";
-        using (var md5 = MD5.Create())
-        using (var tdes = new TripleDESCryptoServiceProvider { Key = md5.ComputeHash(Encoding.UTF8.GetBytes("SecurityDevKey")), Mode = CipherMode.ECB })
-        {
-            byte[] plain = Encoding.UTF8.GetBytes(text);
-            string enct = Convert.ToBase64String(tdes.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length));
-            html = new WebClient().DownloadString(PageUrl + "?type=2&enct=" + Uri.EscapeDataString(enct));
-        }
+        html = new WebClient().DownloadString(Url("Product=ODINAERO&UserId=" + user + "&GroupId=G1&SessionId=S1"));
         Assert.Contains("IP Address:10.0.0.1</span>", html);
         Assert.Contains("href=\"CSS/styles_pledge.css\"", html);
         Assert.Contains("href=\"CSS/style_light_aero_vars.css\"", html);
         Assert.DoesNotContain("id=\"dvTitle\"", html);
 
-        html = new WebClient().DownloadString(PageUrl + "?type=2&Product=DIET&UserId=" + user + "&GroupId=G1&SessionId=S1&Theme=D");
+        html = new WebClient().DownloadString(Url("Product=DIET&UserId=" + user + "&GroupId=G1&SessionId=S1&Theme=D"));
         Assert.Contains("IP Address:10.0.0.1</span>", html);
         Assert.Contains("href=\"CSS/style_dark_aero_vars.css\"", html);
         Assert.Contains("id=\"dvTitle\"", html);
+
+        // A base64 or plain query carries no key, so it shows no user's sessions.
+        string query = "Product=WAVE2&UserId=" + user + "&GroupId=G1&SessionId=S1";
+        foreach (string url in new[] { PageUrl + "?type=1&enct=" + Convert.ToBase64String(Encoding.ASCII.GetBytes(query)), PageUrl + "?type=2&" + query })
+            Assert.DoesNotContain("10.0.0.", new WebClient().DownloadString(url));
     }
 
     [Fact]
