@@ -302,21 +302,21 @@ public partial class CurrentActiveSessions : FT.BasePage, IRequiresSessionState
             {
                 for (int j = 0; j < arr.Count; j++)
                 {
-                    string sessionId1 = Convert.ToString(arr[j]["SessionId"]);
-                    string product1 = Convert.ToString(arr[j]["Product"]);
-                    arrSessions.Add(sessionId1);
-                    if (product1.Trim().ToUpper() == "Desktop".ToUpper())
+                    string sessionId = Convert.ToString(arr[j]["SessionId"]);
+                    string sessionProduct = Convert.ToString(arr[j]["Product"]);
+                    arrSessions.Add(sessionId);
+                    if (sessionProduct.Trim().ToUpper() == "Desktop".ToUpper())
                     {
-                        product1 = "DIET".ToUpper();
-                        sessionId1 = "";
+                        sessionProduct = "DIET".ToUpper();
+                        sessionId = "";
                     }
                     if (Convert.ToString(arr[j]["Product"]).Trim().ToUpper() != "Desktop".ToUpper() && strProduct.ToUpper() == "DIET".ToUpper())
                     {
-                        strCurrentSessionId = sessionId1;
+                        strCurrentSessionId = sessionId;
                     }
                     if (objSITemplate.OCType == 1)
                     {
-                        await FT.TradingBL.User.AsyncSendLogOutRequest(strUserId, strGroupId, strCurrentSessionId, objSITemplate.OCMsmqpath, objSITemplate.OCProfileDBConString, sMQCorrelationID, objSITemplate.ManagerInstanceId, product1, sessionId1);
+                        await FT.TradingBL.User.AsyncSendLogOutRequest(strUserId, strGroupId, strCurrentSessionId, objSITemplate.OCMsmqpath, objSITemplate.OCProfileDBConString, sMQCorrelationID, objSITemplate.ManagerInstanceId, sessionProduct, sessionId);
                     }
                 }
 
