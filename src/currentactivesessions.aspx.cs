@@ -305,12 +305,12 @@ public partial class CurrentActiveSessions : FT.BasePage, IRequiresSessionState
                     string sessionId = Convert.ToString(arr[j]["SessionId"]);
                     string sessionProduct = Convert.ToString(arr[j]["Product"]);
                     arrSessions.Add(sessionId);
-                    if (sessionProduct.Trim().ToUpper() == "Desktop".ToUpper())
+                    if (sessionProduct.Trim().ToUpper() == "DESKTOP")
                     {
-                        sessionProduct = "DIET".ToUpper();
+                        sessionProduct = "DIET";
                         sessionId = "";
                     }
-                    if (Convert.ToString(arr[j]["Product"]).Trim().ToUpper() != "Desktop".ToUpper() && strProduct.ToUpper() == "DIET".ToUpper())
+                    if (Convert.ToString(arr[j]["Product"]).Trim().ToUpper() != "DESKTOP" && strProduct.ToUpper() == "DIET")
                     {
                         strCurrentSessionId = sessionId;
                     }
@@ -356,23 +356,19 @@ public partial class CurrentActiveSessions : FT.BasePage, IRequiresSessionState
         try
         {
             JArray arr = new JArray();
-            JObject jsonObj = null;
             foreach (RepeaterItem item in RepSessions.Items)
             {
-                string sSessionId = string.Empty;
-                string sProduct = string.Empty;
                 HiddenField hfSessionId = (HiddenField)item.FindControl("hfSessionId");
                 HiddenField hfProduct = (HiddenField)item.FindControl("hdnProduct");
-                sSessionId = hfSessionId.Value;
-                sProduct = hfProduct.Value;
+                string sSessionId = hfSessionId.Value;
+                string sProduct = hfProduct.Value;
 
-                jsonObj = JObject.FromObject(new
+                JObject jsonObj = JObject.FromObject(new
                 {
                     SessionId = sSessionId,
                     Product = sProduct
                 });
                 arr.Add(jsonObj);
-                jsonObj = null;
             }
             LogoutUserSession(arr);
         }
@@ -389,19 +385,17 @@ public partial class CurrentActiveSessions : FT.BasePage, IRequiresSessionState
             if (e.CommandName == "Logout")
             {
                 JArray arr = new JArray();
-                JObject jsonObj = null;
                 HiddenField hfSessionId = (HiddenField)e.Item.FindControl("hfSessionId");
                 HiddenField hfProduct = (HiddenField)e.Item.FindControl("hdnProduct");
                 string sSessionId = hfSessionId.Value;
                 string sProduct = hfProduct.Value;
 
-                jsonObj = JObject.FromObject(new
+                JObject jsonObj = JObject.FromObject(new
                 {
                     SessionId = sSessionId,
                     Product = sProduct
                 });
                 arr.Add(jsonObj);
-                jsonObj = null;
                 LogoutUserSession(arr);
             }
 
